@@ -1,0 +1,12 @@
+using System.Runtime.CompilerServices;
+using _Microsoft.Android.Resource.Designer;
+
+namespace MauiAppCardReader2
+{
+	public class Resource : ResourceConstant
+	{
+		public Resource()
+		{
+		}
+	}
+}

@@ -97,7 +97,7 @@ namespace MauiAppCardReader2
                     {
                         try
                         { 
-                            string Host = "www.cardreader.example"; 
+                            string Host = Environment.GetEnvironmentVariable("CARDREADER_FTP_HOST") ?? "www.cardreader.example"; 
                             string UserName = "<ftp-user>";
                             string Password = "<ftp-password>";
 
@@ -122,7 +122,7 @@ namespace MauiAppCardReader2
             }
             else
             {
-                string Host = "www.cardreader.example"; 
+                string Host = Environment.GetEnvironmentVariable("CARDREADER_FTP_HOST") ?? "www.cardreader.example"; 
                 string UserName = "<ftp-user>";
                 string Password = "<ftp-password>";
 

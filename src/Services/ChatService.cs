@@ -80,7 +80,7 @@ namespace MauiAppCardReader2.Services
                 new TimeSpan(0,3,0)
             };
             _connection = new HubConnectionBuilder()
-                            .WithUrl("https://chat.cardreader.example/chat")
+                            .WithUrl(Environment.GetEnvironmentVariable("CARDREADER_HUB_URL") ?? "https://chat.cardreader.example/chat")
                             .WithAutomaticReconnect(retryTimes)
                             .Build();
             _connection.On<string>("MessageReceived", message =>

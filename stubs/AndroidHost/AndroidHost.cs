@@ -93,7 +93,7 @@ namespace AndroidHost
                     {
                         CheckBox box = page!.FindByName<CheckBox>("CameraTurnedOn");
                         box.IsChecked = !box.IsChecked;
-                        Console.WriteLine(Describe(page));
+                        Console.WriteLine(Describe(page!));
                     });
                 }
                 dispatcher.Stop();

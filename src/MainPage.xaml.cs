@@ -89,10 +89,8 @@ namespace MauiAppCardReader2
             if (Dispatcher.IsDispatchRequired)
             {
                 Dispatcher.DispatchAsync(() => {
-                    // A single Read call can return fewer bytes than Length, and any remaining
-                    // bytes would be left as zeros in the uploaded file.
                     byte[] buffer = new byte[e.Media.Length];
-                    int nBytes2 = e.Media.Read(buffer, 0, buffer.Length);
+                    e.Media.ReadExactly(buffer, 0, buffer.Length);
                     using (FluentFTP.FtpClient client = new FluentFTP.FtpClient())
                     {
                         try

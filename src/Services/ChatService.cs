@@ -18,11 +18,19 @@ namespace MauiAppCardReader2.Services
         }
         public void OpenLog(String fileName)
         {
+            _logFileName = fileName;
+            try
+            {
+                _stream = new FileStream(_logFileName, FileMode.Append, FileAccess.Write);
+                logFileOpened = true;
+            }
+            catch (Exception)
+            {
+            }
         }
         public void Log(String message)
         {
-            // Nothing is written unless a log file was opened. OpenLog never sets this flag, so
-            // every Log call currently does nothing.
+            // Nothing is written unless a log file was opened.
             if (logFileOpened)
 
             {

@@ -79,6 +79,31 @@ namespace MauiAppCardReader2.Tests
         }
     
         [Fact]
+        public void TheAppLogsToTheFileItOpened()
+        {
+            FileInfo log = new DirectoryInfo(".").GetFiles("*log_*.txt").OrderBy(f => f.LastWriteTimeUtc).Last();
+            using StreamReader reader = new StreamReader(new FileStream(log.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+            string text = reader.ReadToEnd();
+            Assert.StartsWith("test1\n", text);
+            Assert.Contains("Chat Message was register as :MessageReceived\n", text);
+        }
+
+        [Fact]
+        public void NothingIsLoggedBeforeOpenLogNorWhereTheFileCannotBeOpened()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "earlier\n");
+            SeldenorLogger logger = new SeldenorLogger();
+            logger.Log("before");
+            logger.OpenLog(file);
+            logger.Log("after");
+            Assert.Equal("earlier\nafter\n", File.ReadAllText(file));
+            SeldenorLogger closed = new SeldenorLogger();
+            closed.OpenLog(Path.Combine(file, "no folder", "log.txt"));
+            closed.Log("lost");
+        }
+
+        [Fact]
         public async Task CardNumberFromTheHubIsUploadedAsItsPicture()
         {
             await WaitFor(() => Service.Connection.State == HubConnectionState.Connected);

@@ -16,7 +16,7 @@ namespace MauiAppCardReader2
         /// <summary>
         /// Makes the app's only window, showing the MainPage
         /// </summary>
-        protected override Window CreateWindow(IActivationState? activationState)
+        protected override Window CreateWindow(IActivationState? _activationState)
         {
             return new Window(_mainPage);
         }

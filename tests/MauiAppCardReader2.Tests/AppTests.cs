@@ -33,6 +33,8 @@ namespace MauiAppCardReader2.Tests
 
         private MainPage Page => (MainPage)_app.Window.Page!;
 
+        private CheckBox CameraBox => Page.FindByName<CheckBox>("CameraTurnedOn");
+
         private ChatService Service => (ChatService)((MainPageVM)Page.BindingContext)._chatService;
 
         private static byte[] Picture => File.ReadAllBytes(Environment.GetEnvironmentVariable("CAMERA_IMAGE")!);
@@ -58,14 +60,14 @@ namespace MauiAppCardReader2.Tests
         {
             return _app.Dispatcher.DispatchAsync(() =>
             {
-                Page.FindByName<CheckBox>("CameraTurnedOn").IsChecked = true;
+                CameraBox.IsChecked = true;
                 try
                 {
                     _action();
                 }
                 finally
                 {
-                    Page.FindByName<CheckBox>("CameraTurnedOn").IsChecked = false;
+                    CameraBox.IsChecked = false;
                 }
             });
         }
@@ -77,7 +79,7 @@ namespace MauiAppCardReader2.Tests
             Assert.IsType<MainPageVM>(page.BindingContext);
             Assert.Equal("Connected, camera off", Host.Describe(page));
         }
-    
+
         [Fact]
         public void TheAppLogsToTheFileItOpened()
         {
@@ -107,7 +109,7 @@ namespace MauiAppCardReader2.Tests
         public async Task CardNumberFromTheHubIsUploadedAsItsPicture()
         {
             await WaitFor(() => Service.Connection.State == HubConnectionState.Connected);
-            await _app.Dispatcher.DispatchAsync(() => Page.FindByName<CheckBox>("CameraTurnedOn").IsChecked = true);
+            await _app.Dispatcher.DispatchAsync(() => CameraBox.IsChecked = true);
             try
             {
                 string url = Environment.GetEnvironmentVariable("CARDREADER_HUB_URL")!.Replace("/chat", "/send/MessageReceived");
@@ -118,7 +120,7 @@ namespace MauiAppCardReader2.Tests
             }
             finally
             {
-                await _app.Dispatcher.DispatchAsync(() => Page.FindByName<CheckBox>("CameraTurnedOn").IsChecked = false);
+                await _app.Dispatcher.DispatchAsync(() => CameraBox.IsChecked = false);
             }
         }
 

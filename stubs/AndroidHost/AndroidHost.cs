@@ -67,12 +67,20 @@ namespace AndroidHost
         }
 
         /// <summary>
+        /// The camera box on the page, which a tap ticks or unticks
+        /// </summary>
+        public static CheckBox CameraBox(Page _page)
+        {
+            return _page.FindByName<CheckBox>("CameraTurnedOn");
+        }
+
+        /// <summary>
         /// The status label's text and whether the camera box is ticked
         /// </summary>
         public static string Describe(Page _page)
         {
             Label label = _page.GetVisualTreeDescendants().OfType<Label>().First();
-            return label.Text + ", camera " + (_page.FindByName<CheckBox>("CameraTurnedOn").IsChecked ? "on" : "off");
+            return label.Text + ", camera " + (CameraBox(_page).IsChecked ? "on" : "off");
         }
 
         public static void Main()
@@ -91,7 +99,7 @@ namespace AndroidHost
                 {
                     dispatcher.Dispatch(() =>
                     {
-                        CheckBox box = page!.FindByName<CheckBox>("CameraTurnedOn");
+                        CheckBox box = CameraBox(page!);
                         box.IsChecked = !box.IsChecked;
                         Console.WriteLine(Describe(page!));
                     });

@@ -33,7 +33,7 @@ namespace MauiAppCardReader2.Tests
 
         private MainPage Page => (MainPage)_app.Window.Page!;
 
-        private CheckBox CameraBox => Page.FindByName<CheckBox>("CameraTurnedOn");
+        private CheckBox CameraBox => Host.CameraBox(Page);
 
         private ChatService Service => (ChatService)((MainPageVM)Page.BindingContext)._chatService;
 

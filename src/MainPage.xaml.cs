@@ -88,6 +88,7 @@ namespace MauiAppCardReader2
             // thread the work is posted to the dispatcher and not awaited.
             if (Dispatcher.IsDispatchRequired)
             {
+                string cardNum = currCardNum;
                 Dispatcher.DispatchAsync(() => {
                     byte[] buffer = new byte[e.Media.Length];
                     e.Media.ReadExactly(buffer, 0, buffer.Length);
@@ -99,10 +100,10 @@ namespace MauiAppCardReader2
                             string UserName = "<ftp-user>";
                             string Password = "<ftp-password>";
 
-                            // The name is built from the last accepted card number, for example
-                            // card 42 gives Card42.jpg. It starts as Card0.jpg if nothing was
-                            // accepted yet.
-                            string filename = "Card" + currCardNum + ".jpg";
+                            // The name is built from the card number accepted when the picture
+                            // arrived, for example card 42 gives Card42.jpg. It starts as Card0.jpg
+                            // if nothing was accepted yet.
+                            string filename = "Card" + cardNum + ".jpg";
                             client.Host = Host;
                             client.Credentials = new System.Net.NetworkCredential(UserName, Password);
                             client.Connect();

@@ -91,17 +91,27 @@ namespace MauiAppCardReader2.Services
                             .WithUrl(Environment.GetEnvironmentVariable("CARDREADER_HUB_URL") ?? "https://chat.cardreader.example/chat")
                             .WithAutomaticReconnect(retryTimes)
                             .Build();
+            _connection.Closed += OnConnectionChanged;
+            _connection.Reconnecting += OnConnectionChanged;
+            _connection.Reconnected += OnConnectionChanged;
             _connection.On<string>("MessageReceived", message =>
             {
                 try
                 {
                     _logger.Log("Message received as " + message);
                     // Every registered callback gets every MessageReceived message whatever name
-                    // it was registered under. An exception from one callback ends the loop for
-                    // those after it and is swallowed.
+                    // it was registered under. An exception from one callback is logged and the
+                    // callbacks after it still run.
                     foreach (RegisteredMessage m in registeredMessages)
                     {
-                        m.messageCallback(message);
+                        try
+                        {
+                            m.messageCallback(message);
+                        }
+                        catch (Exception x)
+                        {
+                            _logger.Log("Chat Message callback failed: " + x.Message);
+                        }
                     }
                 }
                 catch (Exception)
@@ -119,16 +129,44 @@ namespace MauiAppCardReader2.Services
                 }
             });
             // Start is posted to the main thread and nothing awaits it, so the constructor returns
-            // before the connection exists and start failures are never observed.
+            // before the connection exists. The automatic reconnect covers only a connection that
+            // was made once, so a failed start is logged and tried again after the same delays.
             var t = Task.Run(() =>
             {
                 var _x = Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(async () =>
                 {
-                    await _connection.StartAsync();
+                    foreach (TimeSpan delay in retryTimes.Prepend(TimeSpan.Zero))
+                    {
+                        try
+                        {
+                            await Task.Delay(delay);
+                            await _connection.StartAsync();
+                            break;
+                        }
+                        catch (Exception x)
+                        {
+                            _logger.Log("Chat connection failed: " + x.Message);
+                        }
+                    }
+                    await OnConnectionChanged(null);
                 });
             });
         }
         public HubConnection Connection { get { return _connection; } set { _connection = value; } }
+        /// <summary>
+        /// Raised when the hub connection has started or failed to, is reconnecting, has
+        /// reconnected or has closed
+        /// </summary>
+        public event EventHandler<ConnectionEventArgs>? ConnectionChanged;
+        /// <summary>
+        /// Passes a change of the hub connection's state on to ConnectionChanged
+        /// </summary>
+        /// <param name="_reason">the exception or connection id that came with the change</param>
+        private Task OnConnectionChanged(object? _reason)
+        {
+            ConnectionChanged?.Invoke(this, new ConnectionEventArgs { Connection = _connection });
+            return Task.CompletedTask;
+        }
         public void RegisterMessage(string _messageName, Action<string> _messageCallback)
         {
             _logger.Log("Chat Message was register as :" + _messageName);
@@ -149,13 +187,14 @@ namespace MauiAppCardReader2.Services
         private ISeldenorLogger _logger;
         public async Task<bool> SendMessage(string message)
         {
-            // A message that is not sent because the hub is not connected still returns true. Only
-            // a failed invoke gives false.
-            bool retVal = true;
+            // True only when the hub took the message; false when it is not connected or the
+            // invoke fails.
+            bool retVal = false;
             if (_connection.State == HubConnectionState.Connected){
                 try
                 {
                      await _connection.InvokeCoreAsync("SendMessage", new[] { message });
+                    retVal = true;
                     _logger.Log("Message sent: " + message);
                 }
                 catch{

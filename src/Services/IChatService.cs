@@ -18,13 +18,17 @@ namespace MauiAppCardReader2.Services
         /// </summary>
         void DeRegisterMessage(string _messageName);
         /// <summary>
-        /// Returns false only when an invoke on a connected hub throws.
+        /// Returns true when the hub took the message, false when it is not connected or the invoke throws.
         /// </summary>
         Task<bool> SendMessage(string message);
         /// <summary>
         /// True for any state other than Disconnected.
         /// </summary>
         bool IsConnected();
+        /// <summary>
+        /// Raised when the connection's state changes.
+        /// </summary>
+        event EventHandler<ConnectionEventArgs>? ConnectionChanged;
     }
 
     public interface ISeldenorLogger

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 namespace MauiAppCardReader2.ViewModels;
 
 using MauiAppCardReader2.Services; 
+using Microsoft.AspNetCore.SignalR.Client;
 public partial class MainPageVM : ObservableObject
 {
     /// <summary>
@@ -17,8 +18,8 @@ public partial class MainPageVM : ObservableObject
     /// <param name="_chat">IChatService injected by main </param>
     public MainPageVM(IChatService _chat) {
         _chatService = _chat; 
-        // Set as soon as the service is injected, before the hub has finished starting, so the
-        // label does not reflect the real connection state.
-        Connected = "Connected"; 
+        // Follows the service's connection: Offline until the hub has connected, and whenever
+        // the connection is lost.
+        _chatService.ConnectionChanged += (sender, e) => Connected = e.Connection.State == HubConnectionState.Connected ? "Connected" : "Offline"; 
     }
 }

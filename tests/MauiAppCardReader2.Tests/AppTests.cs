@@ -2,6 +2,8 @@ using AndroidHost;
 using MauiAppCardReader2.Services;
 using MauiAppCardReader2.ViewModels;
 using Microsoft.AspNetCore.SignalR.Client;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace MauiAppCardReader2.Tests
@@ -72,12 +74,63 @@ namespace MauiAppCardReader2.Tests
             });
         }
 
+        /// <summary>
+        /// Keeps the lines that a service logs
+        /// </summary>
+        private class LoggedLines : List<string>, ISeldenorLogger
+        {
+            public void OpenLog(string _logFileName)
+            {
+            }
+
+            public void Log(string _message)
+            {
+                Add(_message);
+            }
+        }
+
         [Fact]
-        public void StartShowsMainPageConnectedWithTheCameraBoxUnticked()
+        public async Task StartShowsMainPageConnectedWithTheCameraBoxUnticked()
         {
             MainPage page = Assert.IsType<MainPage>(_app.Window.Page);
             Assert.IsType<MainPageVM>(page.BindingContext);
-            Assert.Equal("Connected, camera off", Host.Describe(page));
+            await WaitFor(() => Host.Describe(page) == "Connected, camera off");
+        }
+
+        [Fact]
+        public async Task AFailedStartIsLoggedAndTriedAgainWhileTheLabelReadsOffline()
+        {
+            // A port with nothing on it until the first start has failed, then passed on to the hub.
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Uri hub = new Uri(Environment.GetEnvironmentVariable("CARDREADER_HUB_URL")!);
+            Environment.SetEnvironmentVariable("CARDREADER_HUB_URL", "http://127.0.0.1:" + port + "/chat");
+            LoggedLines log = new LoggedLines();
+            ChatService service = new ChatService(log);
+            Environment.SetEnvironmentVariable("CARDREADER_HUB_URL", hub.ToString());
+            MainPageVM vm = new MainPageVM(service);
+            await WaitFor(() => log.ToArray().Any(l => l.StartsWith("Chat connection failed")));
+            Assert.Equal("Offline", vm.Connected);
+            Assert.False(service.IsConnected());
+            Assert.False(await service.SendMessage("offline"));
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    TcpClient inbound = await listener.AcceptTcpClientAsync();
+                    TcpClient outbound = new TcpClient(hub.Host, hub.Port);
+                    _ = inbound.GetStream().CopyToAsync(outbound.GetStream());
+                    _ = outbound.GetStream().CopyToAsync(inbound.GetStream());
+                }
+            });
+            await WaitFor(() => vm.Connected == "Connected");
+            await service.Connection.StopAsync();
+            await WaitFor(() => vm.Connected == "Offline");
+            listener.Stop();
         }
 
         [Fact]
@@ -114,9 +167,23 @@ namespace MauiAppCardReader2.Tests
             {
                 string url = Environment.GetEnvironmentVariable("CARDREADER_HUB_URL")!.Replace("/chat", "/send/MessageReceived");
                 using HttpClient http = new HttpClient();
-                (await http.PostAsync(url, new StringContent("42"))).EnsureSuccessStatusCode();
-                await WaitFor(() => File.Exists(Uploaded("Card42.jpg")) && new FileInfo(Uploaded("Card42.jpg")).Length == Picture.Length);
-                Assert.Equal(Picture, File.ReadAllBytes(Uploaded("Card42.jpg")));
+                // Both cards arrive while the UI thread is still busy: each picture keeps its own number.
+                TaskCompletionSource busy = new TaskCompletionSource();
+                List<string> handled = new List<string>();
+                Service.RegisterMessage("Handled", handled.Add);
+                _ = _app.Dispatcher.DispatchAsync(() => busy.Task.Wait());
+                foreach (string number in new[] { "42", "43" })
+                {
+                    (await http.PostAsync(url, new StringContent(number))).EnsureSuccessStatusCode();
+                }
+                await WaitFor(() => handled.Count == 2);
+                Service.DeRegisterMessage("Handled");
+                busy.SetResult();
+                foreach (string name in new[] { "Card42.jpg", "Card43.jpg" })
+                {
+                    await WaitFor(() => File.Exists(Uploaded(name)) && new FileInfo(Uploaded(name)).Length == Picture.Length);
+                    Assert.Equal(Picture, File.ReadAllBytes(Uploaded(name)));
+                }
             }
             finally
             {
@@ -192,10 +259,6 @@ namespace MauiAppCardReader2.Tests
             // Over the hub's message size limit: the hub drops the connection and the invoke throws.
             Assert.False(await Service.SendMessage(new string('x', 100000)));
             await WaitFor(() => Service.Connection.State == HubConnectionState.Connected);
-            await Service.Connection.StopAsync();
-            Assert.False(Service.IsConnected());
-            Assert.True(await Service.SendMessage("offline"));
-            await Service.Connection.StartAsync();
         }
     }
 }

@@ -131,9 +131,9 @@ namespace MauiAppCardReader2.Services
             // Start is posted to the main thread and nothing awaits it, so the constructor returns
             // before the connection exists. The automatic reconnect covers only a connection that
             // was made once, so a failed start is logged and tried again after the same delays.
-            var t = Task.Run(() =>
+            Task.Run(() =>
             {
-                var _x = Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(async () =>
+                Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(async () =>
                 {
                     foreach (TimeSpan delay in retryTimes.Prepend(TimeSpan.Zero))
                     {
@@ -174,14 +174,14 @@ namespace MauiAppCardReader2.Services
         }
         public void DeRegisterMessage(string _messageName)
         {
-            registeredMessages.RemoveAll     (r =>    r.messageName == _messageName);
+            registeredMessages.RemoveAll(r => r.messageName == _messageName);
         }
         public bool IsConnected()
         {
 
             // Connecting and Reconnecting count as connected here; only Disconnected returns
             // false.
-            return (_connection.State == HubConnectionState.Disconnected) ? false : true;
+            return _connection.State != HubConnectionState.Disconnected;
         }
         private HubConnection _connection;
         private ISeldenorLogger _logger;

@@ -151,8 +151,6 @@ namespace MauiAppCardReader2
         /// <param name="e"></param>
         private void CameraTurnedOn_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            var vm = (MauiAppCardReader2.ViewModels.MainPageVM) BindingContext;
-
         }
     }
 }
